@@ -1,0 +1,20 @@
+using System.ServiceModel;
+//----------------------------------------------------------------------------------------------
+//----------------------------------------------------------------------------------------------
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Opens a session channel of contract T to the service valueB at the base address valueA,
+    /// for example net.tcp://127.0.0.1:8523 and KNmCendoWCF.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(valueA + "/" + valueB));
+            Channel = factory.CreateChannel();
+        }
+    }
+}
