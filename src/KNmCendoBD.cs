@@ -110,23 +110,20 @@ namespace KNmCendoBD
             }
             catch (FaultException ex)
             { throw new COMException(ex.Message); }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
-                // On a communication failure the channel is replaced and the call is sent once
-                // more. A second failure is not caught here and reaches the COM caller as a plain
-                // .NET exception. The delta may be sent twice if the first attempt reached the
+                // On a communication failure the channel is replaced, but the delta is not sent
+                // again: the service may already have applied it. The caller is told with the
+                // inactivity message.
+                InicializaServer();
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                // A timeout is handled the same way, since the call may already have run on the
                 // service.
                 InicializaServer();
-                object rdt = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return rdt == null ? DBNull.Value : rdt;
-            }
-            catch (TimeoutException)
-            {
-                // A timeout is retried the same way as a communication failure, and the call may
-                // already have run on the service.
-                InicializaServer();
-                object rdt = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return rdt == null ? DBNull.Value : rdt;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             { throw new COMException(ex.GetType().FullName + ex.Message); }
@@ -531,22 +528,18 @@ namespace KNmCendoBD
             }
             catch (FaultException ex)
             { throw new COMException(ex.Message); }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
-                // The SQL is sent again after a reconnect and a new login. A statement that ran
-                // before the channel failed can run twice.
+                // The channel is rebuilt with a new login, but the SQL is not sent again: the
+                // statement may already have run before the channel failed.
                 InicializaServer();
-                object[] data = (object[])pDataIN;
-                object[] dataOut2;
-                int resp = com.EjecutarSQL(data, out dataOut2, out pStError); pDataOUT = (object)dataOut2; return resp;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                // A timeout is retried the same way, so a slow statement may run twice.
+                // A timeout is handled the same way, so a slow statement does not run twice.
                 InicializaServer();
-                object[] data = (object[])pDataIN;
-                object[] dataOut2;
-                int resp = com.EjecutarSQL(data, out dataOut2, out pStError); pDataOUT = (object)dataOut2; return resp;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }

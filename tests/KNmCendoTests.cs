@@ -3,6 +3,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using KNmCendoBD;
 using Xunit;
 //----------------------------------------------------------------------------------------------
@@ -77,6 +79,13 @@ namespace KNmCendoBD.Tests
             Assert.Equal(1, server.EjecutarSQL(new object[] { "SELECT * FROM missing_t" }, out dataOut, out error));
             Assert.Contains("missing_t", error);
             Assert.Empty((object[])dataOut);
+
+            // The channel is closed while the statement runs on the service: it must not run again.
+            Task<COMException> call = Task.Factory.StartNew(() => Assert.Throws<COMException>(() => Sql("INSERT INTO sql_t SELECT COUNT(*), 'x' FROM (WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 20000000) SELECT x FROM c)")), TaskCreationOptions.LongRunning);
+            Thread.Sleep(500);
+            server.Dispose();
+            Assert.Contains("inactividad", call.Result.Message);
+            Assert.Single(Sql("SELECT * FROM sql_t WHERE name = 'x'"));
         }
 
         [Fact]
@@ -162,7 +171,11 @@ namespace KNmCendoBD.Tests
             Login("secreto");
             Sql("CREATE TABLE reconnect_t (id INTEGER)");
 
+            // A delta is not sent again after a channel failure, but the channel is rebuilt.
             Restart();
+            int errors;
+            COMException failed = Assert.Throws<COMException>(() => server.AS_ApplyUpdates("reconnect_t", "7", -1, out errors, ref ownerData));
+            Assert.Contains("inactividad", failed.Message);
             Sql("INSERT INTO reconnect_t VALUES (@p1)", 7);
 
             Restart();
