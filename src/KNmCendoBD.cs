@@ -90,9 +90,8 @@ namespace KNmCendoBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // ProgramLogin reports failure with 1, so only that result raises; a communication
-            // failure inside ProgramLogin returns 0 and lets the retry go ahead on a channel that
-            // may still be dead.
+            // ProgramLogin reports failure with 1, a communication failure or timeout included,
+            // so a failed login raises and the call is not sent on a dead channel.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -283,7 +282,8 @@ namespace KNmCendoBD
             // failure.
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the one before it.
+            // The channel before it is aborted, so that its connection is released.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmCendoWCF>(valueA, valueB).Channel;
         }
         //----------------------------------------------------------------------------------------------
@@ -323,17 +323,17 @@ namespace KNmCendoBD
             { throw new COMException(ex.Message); }
             catch (CommunicationException ex)
             {
-                // A communication failure is reported through the return value and the error text,
-                // not thrown. The output holds the boxed 0, not an array.
+                // A communication failure is reported as a failed login, with 1 and the error
+                // text, not thrown. The output holds the boxed 0, not an array.
                 p_data_out = (object)0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = (object)0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             { throw new COMException(ex.Message); }
