@@ -15,7 +15,7 @@ namespace KNmCendoBD
         /// <summary>
         /// inicializa el canal de comunicación del servidor
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string baseAddress, string serviceName);
 
         int ProgramLogin
         (
@@ -71,8 +71,8 @@ namespace KNmCendoBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_baseAddress;
+        private string g_serviceName;
 
         /// <summary>
         /// Sent to the caller for timeouts and for channel failures that are not retried, so that
@@ -89,7 +89,7 @@ namespace KNmCendoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_baseAddress, g_serviceName);
             // ProgramLogin reports failure with 1, a communication failure or timeout included,
             // so a failed login raises and the call is not sent on a dead channel.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -276,15 +276,15 @@ namespace KNmCendoBD
         #region metodos conexion
         //----------------------------------------------------------------------------------------------
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string baseAddress, string serviceName)
         {
             // The values are kept so that InicializaServer can rebuild the channel after a
             // failure.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_baseAddress = baseAddress;
+            g_serviceName = serviceName;
             // The channel before it is aborted, so that its connection is released.
             if (com != null) ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmCendoWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmCendoWCF>(baseAddress, serviceName).Channel;
         }
         //----------------------------------------------------------------------------------------------
 
