@@ -173,7 +173,7 @@ namespace KNmCendoBD
             object[] args;
             // Data has to be an object array or DBNull; any other value fails the cast before the
             // try block and is not turned into a COMException. DBNull is sent as { "" }.
-            if (!(Data is DBNull)) args = ((object[])(Data)); else { args = new object[1]; args[0] = ""; }
+            if (!(Data is DBNull)) args = (object[])Data; else { args = new object[1]; args[0] = ""; }
             try
             { return com.AS_DataRequest(ProviderName, args); }
             catch (FaultException ex)
@@ -313,10 +313,9 @@ namespace KNmCendoBD
                 this.g_data_in = p_data_in;
                 // p_data_in has to be an object array; any other value ends in the general catch
                 // as a COMException.
-                object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                int res = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
-                p_data_out = (object)pDataOUT;
+                int res = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
+                p_data_out = pDataOUT;
                 return res;
             }
             catch (FaultException ex)
@@ -325,13 +324,13 @@ namespace KNmCendoBD
             {
                 // A communication failure is reported as a failed login, with 1 and the error
                 // text, not thrown. The output holds the boxed 0, not an array.
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 1;
             }
             catch (TimeoutException ex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 1;
             }
@@ -354,7 +353,7 @@ namespace KNmCendoBD
             {
                 object[] pDataOut;
                 int res = com.Generic(pDataIn, out pDataOut);
-                pDataOUT = (object)pDataOut;
+                pDataOUT = pDataOut;
                 return res;
             }
             catch (FaultException ex)
@@ -431,10 +430,9 @@ namespace KNmCendoBD
             {
                 // pArrPrograma has to be an object array; any other value is reported through the
                 // general catch.
-                object[] pArrProgramaIN = (object[])pArrPrograma;
                 object[] pDataOut;
-                com.BuscarPathProgramaArreglo(pArrProgramaIN, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
-                pDataOUT = (object)pDataOut;
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
+                pDataOUT = pDataOut;
             }
             catch (FaultException ex)
             {
@@ -462,9 +460,7 @@ namespace KNmCendoBD
             try
             {
                 // pDataIN has to be an object array. A channel failure is not retried.
-                object[] pDataIn = (object[])pDataIN;
-                int res = com.GenerarRMT(pDataIn);
-                return res;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -493,8 +489,7 @@ namespace KNmCendoBD
             {
                 // Not retried after a channel failure. The caller gets the inactivity message and
                 // must log in again.
-                object[] pDataIn = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIn);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -520,10 +515,9 @@ namespace KNmCendoBD
             {
                 // The cast is inside the try block, so a wrong input type is reported as an
                 // InvalidCastException COMException.
-                object[] dataIn = (object[])pDataIN;
                 object[] dataOut;
-                int resp = com.EjecutarSQL(dataIn, out dataOut, out pStError);
-                pDataOUT = (object)dataOut;
+                int resp = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
                 return resp;
             }
             catch (FaultException ex)
@@ -553,7 +547,7 @@ namespace KNmCendoBD
                 // The channel proxy is cast to IClientChannel to reach its state and close
                 // methods.
                 IClientChannel channel = (IClientChannel)com;
-                if (channel.State == System.ServiceModel.CommunicationState.Faulted)
+                if (channel.State == CommunicationState.Faulted)
                 {
                     // Close throws on a faulted channel, so a faulted channel is aborted instead.
                     channel.Abort();
