@@ -282,7 +282,7 @@ namespace KNmCendoBD
             // failure.
             g_baseAddress = baseAddress;
             g_serviceName = serviceName;
-            // The channel before it is aborted, so that its connection is released.
+            // The previous channel is aborted, so that its connection is released.
             if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmCendoWCF>(baseAddress, serviceName).Channel;
         }
